@@ -107,7 +107,6 @@ namespace UnityEngine.Rendering.Universal
     public class ScreenSpaceAmbientOcclusionSettings
     {
         public bool Downsample;
-        public float Radius = 0.035f;
     }
 
     public class UniversalAdditionalCameraData : MonoBehaviour

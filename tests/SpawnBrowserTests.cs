@@ -74,7 +74,7 @@ public class SpawnBrowserTests : PluginHost
 
         Press(KeyCode.Insert);
         Click("CloseButton");
-        Assert.Equal((false, false), (Canvas.activeSelf, InputManager.Instance.IsInputLocked));
+        Assert.Equal((false, false, CursorLockMode.Locked), (Canvas.activeSelf, InputManager.Instance.IsInputLocked, Cursor.lockState));
     }
 
     [Fact]

@@ -23,7 +23,7 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private readonly Color[] pixels;
-        public bool isReadable { get; private set; } = true;
+        private bool isReadable = true;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
@@ -37,8 +37,6 @@ namespace UnityEngine
             if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable.");
             pixels[y * width + x] = color;
         }
-
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
     }
@@ -60,9 +58,8 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private bool created;
-        public RenderTextureDescriptor descriptor { get; }
 
-        public RenderTexture(RenderTextureDescriptor desc) { descriptor = desc; width = desc.width; height = desc.height; }
+        public RenderTexture(RenderTextureDescriptor desc) { width = desc.width; height = desc.height; }
         public RenderTexture(int width, int height, int depth) : this(new RenderTextureDescriptor(width, height, RenderTextureFormat.Default, depth)) { }
 
         public bool Create() => created = true;
@@ -73,10 +70,9 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-            => new Sprite { texture = texture, rect = rect };
+            => new Sprite { texture = texture };
     }
 
     public class Font : Object { }

@@ -43,8 +43,6 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, (Transform)null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
             => (T)(Object)Cloner.CloneTree((GameObject)(Object)original, parent);
 
@@ -80,8 +78,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] private bool m_ActiveSelf = true;
         public int layer;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -177,7 +173,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
@@ -227,7 +222,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => m_Parent; set => SetParent(value); }
-        public int childCount => children.Count;
 
         public Vector3 position
         {
@@ -248,8 +242,6 @@ namespace UnityEngine
             if (worldPositionStays) position = world;
             if (!wasActive && gameObject.activeInHierarchy) EngineLoop.Wake(gameObject);
         }
-
-        public Transform GetChild(int index) => children[index];
 
         public void SetAsLastSibling()
         {

@@ -184,7 +184,7 @@ namespace YAPYAP
         }
     }
 
-    /// <summary>Input is locked while anything is on the focus stack.</summary>
+    /// <summary>Input is locked while anything is on the focus stack; once it empties, the cursor goes back to gameplay.</summary>
     public class InputManager : MonoBehaviour
     {
         public static InputManager Instance { get; private set; }
@@ -195,7 +195,12 @@ namespace YAPYAP
         private void Awake() => Instance = this;
 
         public void AddToInputFocusStack(object owner) { if (!focusStack.Contains(owner)) focusStack.Add(owner); }
-        public void RemoveFromInputFocusStack(object owner) => focusStack.Remove(owner);
+        public void RemoveFromInputFocusStack(object owner)
+        {
+            if (!focusStack.Remove(owner) || focusStack.Count > 0) return;
+            Cursor.lockState = CursorLockMode.Locked;
+            Cursor.visible = false;
+        }
     }
 
     public class Pawn : MonoBehaviour
