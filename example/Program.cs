@@ -2,6 +2,7 @@
 // [BepInPlugin] class found in the plug-in DLLs beside this program to one manager object, and runs
 // a frame for each line of standard input (see README.md for the commands).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -64,6 +65,14 @@ while ((line = Console.ReadLine()) != null)
             if (hovered) Input.mousePosition = hovered.transform.position;
             if (hovered) foreach (var handler in hovered.GetComponents<IPointerEnterHandler>()) handler.OnPointerEnter(pointer);
             break;
+        case "config":
+            // As a config manager does: the plug-in's bound entry is set from the text.
+            var setting = rest.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var plugin = manager.GetComponents<BaseUnityPlugin>().FirstOrDefault(p => p.GetType().GetCustomAttribute<BepInPlugin>().GUID == target);
+            if (plugin == null || setting.Length < 3) Console.WriteLine($"no plug-in {target}, or no SECTION KEY VALUE");
+            else try { plugin.Config[setting[0], setting[1]].SetSerializedValue(setting[2]); }
+                catch (KeyNotFoundException) { Console.WriteLine($"no config entry {setting[0]}/{setting[1]}"); }
+            break;
     }
     EngineLoop.Frame();
     if (command == "show")
@@ -74,6 +83,9 @@ while ((line = Console.ReadLine()) != null)
         foreach (var text in shown.GetComponentsInChildren<Text>()) Console.WriteLine($"  {text.name}: {text.text}");
     }
 }
+
+// End of input quits the game: every object is destroyed, so each plug-in's OnDestroy runs.
+EngineLoop.Reset();
 
 // The active object with that name that holds, or has a child holding, the component.
 static T Find<T>(string name) where T : Component

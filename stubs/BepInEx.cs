@@ -87,6 +87,9 @@ namespace BepInEx.Configuration
             return entry;
         }
 
+        /// <summary>The bound entry, as a config manager finds it to set it from text.</summary>
+        public ConfigEntryBase this[string section, string key] => entries[(section, key)];
+
         private void Load()
         {
             string section = "";
@@ -175,7 +178,7 @@ namespace BepInEx.Configuration
                     parsed = new Vector2(float.Parse(parts[0], CultureInfo.InvariantCulture), float.Parse(parts[1], CultureInfo.InvariantCulture));
                 }
                 else parsed = Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
-                value = (T)parsed;
+                Value = (T)parsed;
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
             {

@@ -166,24 +166,19 @@ public class GraphicsEnhancerTests : PluginHost
     }
 
     [Fact]
-    public void ToggleLabels_ModTogglesShowEnabledOrDisabled_OthersKeepTheGameText()
+    public void ToggleLabels_VhsToggleShowsEnabledOrDisabled_OthersKeepTheGameText()
     {
         Start<GraphicsEnhancerMod>();
-        var gameToggle = Object.FindObjectsByType<UISettingToggle>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
-        var modToggle = Object.Instantiate(gameToggle.gameObject, gameToggle.transform.parent).GetComponent<UISettingToggle>();
-        modToggle.name = "GraphicsEnhancerMod_VHSToggle";
-        TMP_Text Value(UISettingToggle t) => t.transform.Find("Value").GetComponent<TMP_Text>();
+        TMP_Text Value(string toggle) => GameObject.Find(toggle).transform.Find("Value").GetComponent<TMP_Text>();
+        Assert.Equal(("On", Color.white), (Value("UISettingToggle").text, Value("UISettingToggle").color));
 
-        modToggle.DisplayValue(true);
-        Assert.Equal(("Enabled", new Color(0.2f, 1f, 0.2f, 1f)), (Value(modToggle).text, Value(modToggle).color));
-        modToggle.DisplayValue(false);
-        Assert.Equal(("Disabled", new Color(0.7f, 0.7f, 0.7f, 1f)), (Value(modToggle).text, Value(modToggle).color));
+        Click("VideoTab");
+        Assert.Equal(("Enabled", new Color(0.2f, 1f, 0.2f, 1f)), (Value("VHSToggle").text, Value("VHSToggle").color));
+        Click("VHSToggle");
+        Assert.Equal(("Disabled", new Color(0.7f, 0.7f, 0.7f, 1f)), (Value("VHSToggle").text, Value("VHSToggle").color));
         CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("zh-CN");
-        modToggle.DisplayValue(true);
-        Assert.Equal("启用", Value(modToggle).text);
-
-        gameToggle.DisplayValue(true);
-        Assert.Equal(("On", Color.white), (Value(gameToggle).text, Value(gameToggle).color));
+        Click("VHSToggle");
+        Assert.Equal("启用", Value("VHSToggle").text);
     }
 
     [Fact]

@@ -96,6 +96,10 @@ public class MicToggleTests : PluginHost
         Press(KeyCode.M);
         Assert.Equal("MIC OFF", Label.text);
         Assert.Contains("正在输入文本", Log);
+
+        legacy.gameObject.SetActive(false);
+        Press(KeyCode.M);
+        Assert.Equal("MIC ON", Label.text);
     }
 
     [Fact]

@@ -194,9 +194,10 @@ public class SpawnBrowserTests : PluginHost
     {
         var plugin = Open();
 
-        plugin.Config.Bind("UI", "UIScale", 1f, "").Value = 1.5f;
-        plugin.Config.Bind("UI", "UIPosition", Vector2.zero, "").Value = new Vector2(100f, -50f);
-        plugin.Config.Bind("UI", "ScrollSpeed", 35f, "").Value = 80f;
+        plugin.Config["UI", "UIScale"].SetSerializedValue("1.5");
+        plugin.Config["UI", "UIPosition"].SetSerializedValue("100, -50");
+        plugin.Config["UI", "ScrollSpeed"].SetSerializedValue("80");
+        plugin.Config["UI", "ScrollSpeed"].SetSerializedValue("fast");
         EngineLoop.Frame();
 
         var panel = Panel.GetComponent<RectTransform>();

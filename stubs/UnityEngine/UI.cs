@@ -110,7 +110,7 @@ namespace UnityEngine.UI
     public abstract class FocusableField : Selectable
     {
         [NonSerialized] private bool m_Focused;
-        public bool isFocused => m_Focused && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
+        public bool isFocused => m_Focused && gameObject.activeInHierarchy && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
 
         public void ActivateInputField()
         {

@@ -148,6 +148,10 @@ namespace YAPYAP
 
         public override void DisplayValue(bool shown) => UpdateValueLabel(shown);
 
+        private void Awake() => GetComponent<Button>()?.onClick.AddListener(() => { value = !value; UpdateValueLabel(value); OnSettingChanged.Invoke(value); });
+
+        private void Start() => UpdateValueLabel(value);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateValueLabel(bool value)
         {

@@ -122,11 +122,8 @@ namespace YAPYAP
                 Label(tab.transform, "Label", pages[i], font);
             }
 
-            var toggle = Ui("UISettingToggle", sections[0].SectionObj.transform.Find("Scroll View/Viewport/Content"));
-            Label(toggle.transform, "Label", "Camera Shake", font);
-            var toggleElement = toggle.AddComponent<UISettingToggle>();
-            toggleElement.valueLabel = Label(toggle.transform, "Value", "", font);
-            toggleElement.localisedLabelText = "Camera Shake";
+            Toggle("UISettingToggle", sections[0], "Camera Shake", font);
+            Toggle("VHSToggle", sections[1], "VHS Effect", font);
 
             var dropdownObj = Ui("UISettingDropdown", sections[1].SectionObj.transform.Find("Scroll View/Viewport/Content"));
             Label(dropdownObj.transform, "Label", "Quality", font);
@@ -143,6 +140,18 @@ namespace YAPYAP
             var settings = root.AddComponent<UISettings>();
             settings.sections = sections;
             root.SetActive(true);
+        }
+
+        /// <summary>A switched-on toggle that shows its value and flips when clicked.</summary>
+        private static void Toggle(string name, UISettings.SettingsSection section, string label, TMP_FontAsset font)
+        {
+            var toggle = Ui(name, section.SectionObj.transform.Find("Scroll View/Viewport/Content"));
+            Label(toggle.transform, "Label", label, font);
+            toggle.AddComponent<Button>();
+            var toggleElement = toggle.AddComponent<UISettingToggle>();
+            toggleElement.valueLabel = Label(toggle.transform, "Value", "", font);
+            toggleElement.localisedLabelText = label;
+            toggleElement.SetValueNoNotify(true);
         }
 
         private static GameObject Ui(string name, Transform parent)
