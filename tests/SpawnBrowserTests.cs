@@ -78,14 +78,18 @@ public class SpawnBrowserTests : PluginHost
     }
 
     [Fact]
-    public void Escape_WhileClosed_ChangesNothing()
+    public void EscapeWhileClosed_OrToggleBeforeTheCanvasIsBuilt_ChangesNothing()
     {
         Start<EMpressSpawnBrowserYapYap>();
+        Press(KeyCode.Insert);
         Frames(40);
+        Assert.Equal((CursorLockMode.Locked, false, false), (Cursor.lockState, Canvas.activeSelf, InputManager.Instance.IsInputLocked));
 
         Press(KeyCode.Escape);
-
         Assert.Equal((CursorLockMode.Locked, false), (Cursor.lockState, Canvas.activeSelf));
+
+        Press(KeyCode.Insert);
+        Assert.True(Canvas.activeSelf);
     }
 
     [Fact]

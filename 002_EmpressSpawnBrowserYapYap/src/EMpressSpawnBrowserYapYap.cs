@@ -170,8 +170,8 @@ namespace Empress.SpawnBrowser.YapYap
         private void Update()
         {
             // When the panel opens, discovery runs before ShowCanvas, so the first refresh already
-            // has the lists filled.
-            if (Input.GetKeyDown(_toggleKey.Value))
+            // has the lists filled. The key is ignored until the delayed build has made the canvas.
+            if (_canvasRoot != null && Input.GetKeyDown(_toggleKey.Value))
             {
                 _uiVisible = !_uiVisible;
                 if (_uiVisible)
