@@ -62,10 +62,10 @@ public sealed partial class GraphicsEnhancerMod : BaseUnityPlugin
                     // Looks up valueLabel on the closed base UISettingElement<bool>, because a
                     // private field declared on a base type is not returned by GetField on the
                     // derived type.
-                    var field = typeof(UISettingElement<bool>).GetField("valueLabel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                    if (field != null)
+                    var valueLabelField = typeof(UISettingElement<bool>).GetField("valueLabel", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                    if (valueLabelField != null)
                     {
-                        var valueLabel = field.GetValue(__instance) as TMP_Text;
+                        var valueLabel = valueLabelField.GetValue(__instance) as TMP_Text;
                         if (valueLabel != null)
                         {
                             bool isChinese = GraphicsEnhancerMod.IsChineseLanguage(Application.systemLanguage);

@@ -25,10 +25,10 @@ internal static class GraphicsEnhancerUiInjector
         }
         // TMP text is checked before legacy Text, and an empty string counts as no label, so the
         // method returns null.
-        TMP_Text tMP_Text = button.GetComponentsInChildren<TMP_Text>(true).FirstOrDefault<TMP_Text>();
-        if (tMP_Text != null && !string.IsNullOrEmpty(tMP_Text.text))
+        TMP_Text tmpText = button.GetComponentsInChildren<TMP_Text>(true).FirstOrDefault<TMP_Text>();
+        if (tmpText != null && !string.IsNullOrEmpty(tmpText.text))
         {
-            return tMP_Text.text;
+            return tmpText.text;
         }
         Text text = button.GetComponentsInChildren<Text>(true).FirstOrDefault<Text>();
         if (text != null && !string.IsNullOrEmpty(text.text))
@@ -264,10 +264,10 @@ internal static class GraphicsEnhancerUiInjector
         SetLabel(tabButtonObj, text, null, "");
         // Localisation components are removed after the label is set, so they cannot overwrite the
         // custom tab text with the template's localised string.
-        LocalisedTMP componentInChildren = tabButtonObj.GetComponentInChildren<LocalisedTMP>(true);
-        if (componentInChildren != null)
+        LocalisedTMP tabLocalised = tabButtonObj.GetComponentInChildren<LocalisedTMP>(true);
+        if (tabLocalised != null)
         {
-            UnityEngine.Object.DestroyImmediate(componentInChildren);
+            UnityEngine.Object.DestroyImmediate(tabLocalised);
         }
         foreach (LocalisedTMP localisedTMP in tabButtonObj.GetComponentsInChildren<LocalisedTMP>(true))
         {
@@ -291,10 +291,10 @@ internal static class GraphicsEnhancerUiInjector
         // InitSections is called last, after the container, tab button and content all exist, so
         // the game's setup sees the finished tab. If the method cannot be found, the tab stays in
         // the array but is not set up by the game.
-        MethodInfo method = settingsType.GetMethod("InitSections", BindingFlags.Instance | BindingFlags.NonPublic);
-        if (method != null)
+        MethodInfo initSections = settingsType.GetMethod("InitSections", BindingFlags.Instance | BindingFlags.NonPublic);
+        if (initSections != null)
         {
-            method.Invoke(uiSettings, null);
+            initSections.Invoke(uiSettings, null);
         }
     }
 
@@ -309,7 +309,7 @@ internal static class GraphicsEnhancerUiInjector
             // The section is deactivated while children are destroyed and the layout is rebuilt,
             // then returned to its earlier active state. If an exception is thrown, the catch only
             // logs it, and the section stays inactive.
-            bool activeSelf = sectionObj.activeSelf;
+            bool wasActive = sectionObj.activeSelf;
             sectionObj.SetActive(false);
             MonoBehaviour[] components = sectionObj.GetComponents<MonoBehaviour>();
             for (int i = 0; i < components.Length; i++)
@@ -317,10 +317,10 @@ internal static class GraphicsEnhancerUiInjector
                 MonoBehaviour monoBehaviour = components[i];
                 if (monoBehaviour != null)
                 {
-                    string name = monoBehaviour.GetType().Name;
+                    string typeName = monoBehaviour.GetType().Name;
                     // Copied scripts are matched by type-name fragments. Any component whose name
                     // contains these words is destroyed, whatever it actually does.
-                    if (name.Contains("Section") || name.Contains("Accessibility") || name.Contains("Localised"))
+                    if (typeName.Contains("Section") || typeName.Contains("Accessibility") || typeName.Contains("Localised"))
                     {
                         UnityEngine.Object.DestroyImmediate(monoBehaviour);
                     }
@@ -329,21 +329,21 @@ internal static class GraphicsEnhancerUiInjector
             // The content holder is searched for from the most specific path to the most general.
             // If nothing is found, the section root itself is used and all its children are
             // cleared.
-            Transform transform = sectionObj.transform.Find("Content");
-            if (transform == null)
+            Transform content = sectionObj.transform.Find("Content");
+            if (content == null)
             {
-                transform = sectionObj.transform.Find("Scroll View/Viewport/Content");
+                content = sectionObj.transform.Find("Scroll View/Viewport/Content");
             }
-            if (transform == null)
+            if (content == null)
             {
-                transform = FindChildRecursive(sectionObj.transform, "Content");
+                content = FindChildRecursive(sectionObj.transform, "Content");
             }
-            if (transform == null)
+            if (content == null)
             {
-                transform = sectionObj.transform;
+                content = sectionObj.transform;
             }
             List<GameObject> children = new List<GameObject>();
-            foreach (object obj in transform)
+            foreach (object obj in content)
             {
                 Transform child = (Transform)obj;
                 if (!(child == null))
@@ -360,15 +360,15 @@ internal static class GraphicsEnhancerUiInjector
             }
             // Old layout groups and size fitters are removed before new ones are added. Unity
             // allows only one layout group per object, so adding a second would fail.
-            foreach (LayoutGroup layoutGroup in transform.GetComponents<LayoutGroup>())
+            foreach (LayoutGroup layoutGroup in content.GetComponents<LayoutGroup>())
             {
                 UnityEngine.Object.DestroyImmediate(layoutGroup);
             }
-            foreach (ContentSizeFitter contentSizeFitter in transform.GetComponents<ContentSizeFitter>())
+            foreach (ContentSizeFitter contentSizeFitter in content.GetComponents<ContentSizeFitter>())
             {
                 UnityEngine.Object.DestroyImmediate(contentSizeFitter);
             }
-            VerticalLayoutGroup verticalLayoutGroup = transform.gameObject.AddComponent<VerticalLayoutGroup>();
+            VerticalLayoutGroup verticalLayoutGroup = content.gameObject.AddComponent<VerticalLayoutGroup>();
             verticalLayoutGroup.childAlignment = TextAnchor.UpperCenter;
             verticalLayoutGroup.childControlHeight = true;
             verticalLayoutGroup.childControlWidth = true;
@@ -376,23 +376,23 @@ internal static class GraphicsEnhancerUiInjector
             verticalLayoutGroup.childForceExpandWidth = true;
             verticalLayoutGroup.spacing = 10f;
             verticalLayoutGroup.padding = new RectOffset(30, 30, 20, 30);
-            transform.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+            content.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             // The title and author rows are created only if no ModTitle exists. Since every child
             // was just destroyed, this is normally true on each rebuild.
-            if (!transform.Find("ModTitle"))
+            if (!content.Find("ModTitle"))
             {
                 GameObject titleObj = new GameObject("ModTitle");
-                titleObj.transform.SetParent(transform, false);
+                titleObj.transform.SetParent(content, false);
                 TextMeshProUGUI titleText = titleObj.AddComponent<TextMeshProUGUI>();
                 TMP_FontAsset font = null;
-                foreach (TMP_Text tmp_Text in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+                foreach (TMP_Text tmpText in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None))
                 {
                     // The first loaded font that is not the TextMeshPro default is taken, so the
                     // title matches the game's look. If none is found, TextMeshPro's default font
                     // stays in place.
-                    if (!(tmp_Text == null) && !(tmp_Text.font == null) && tmp_Text.font.name != "Liberation Sans SDF")
+                    if (!(tmpText == null) && !(tmpText.font == null) && tmpText.font.name != "Liberation Sans SDF")
                     {
-                        font = tmp_Text.font;
+                        font = tmpText.font;
                         break;
                     }
                 }
@@ -409,7 +409,7 @@ internal static class GraphicsEnhancerUiInjector
                 titleLayout.preferredHeight = 60f;
                 titleLayout.flexibleWidth = 1f;
                 GameObject authorObj = new GameObject("ModAuthor");
-                authorObj.transform.SetParent(transform, false);
+                authorObj.transform.SetParent(content, false);
                 TextMeshProUGUI authorText = authorObj.AddComponent<TextMeshProUGUI>();
                 if (font != null)
                 {
@@ -423,8 +423,8 @@ internal static class GraphicsEnhancerUiInjector
                 authorLayout.preferredHeight = 25f;
                 authorLayout.flexibleWidth = 1f;
             }
-            EnsureModControlsInSection(null, sectionObj, transform);
-            sectionObj.SetActive(activeSelf);
+            EnsureModControlsInSection(null, sectionObj, content);
+            sectionObj.SetActive(wasActive);
         }
         catch (Exception ex)
         {
@@ -443,16 +443,16 @@ internal static class GraphicsEnhancerUiInjector
             GameObject toggleTemplate = null;
             GameObject dropdownTemplate = null;
             TMP_FontAsset font = null;
-            foreach (TMP_Text tmp_Text in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            foreach (TMP_Text tmpText in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None))
             {
                 // Any font passing the filter is kept as a candidate. The search stops early only
                 // when the name contains one of these fragments, so without a match the last
                 // qualifying font found is used.
-                if (!(tmp_Text == null) && !(tmp_Text.font == null) && tmp_Text.font.name != "Liberation Sans SDF" && tmp_Text.font.name.Length > 2)
+                if (!(tmpText == null) && !(tmpText.font == null) && tmpText.font.name != "Liberation Sans SDF" && tmpText.font.name.Length > 2)
                 {
-                    font = tmp_Text.font;
-                    string name = tmp_Text.font.name;
-                    if (name.Contains("Chinese") || name.Contains("Main") || name.Contains("SDF"))
+                    font = tmpText.font;
+                    string fontName = tmpText.font.name;
+                    if (fontName.Contains("Chinese") || fontName.Contains("Main") || fontName.Contains("SDF"))
                     {
                         break;
                     }
@@ -460,24 +460,24 @@ internal static class GraphicsEnhancerUiInjector
             }
             UISettingToggle[] toggles = UnityEngine.Object.FindObjectsByType<UISettingToggle>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             GraphicsEnhancerMod.Log(string.Format("Found {0} toggles in scene.", toggles.Length));
-            foreach (UISettingToggle uisettingToggle in toggles)
+            foreach (UISettingToggle settingToggle in toggles)
             {
                 // Controls this mod created earlier share the GraphicsEnhancerMod name prefix and
                 // are skipped, so a template always comes from the game's own UI.
-                if (!(uisettingToggle == null) && !(uisettingToggle.gameObject == null) && !uisettingToggle.gameObject.name.StartsWith("GraphicsEnhancerMod"))
+                if (!(settingToggle == null) && !(settingToggle.gameObject == null) && !settingToggle.gameObject.name.StartsWith("GraphicsEnhancerMod"))
                 {
-                    toggleTemplate = uisettingToggle.gameObject;
+                    toggleTemplate = settingToggle.gameObject;
                     GraphicsEnhancerMod.Log("Selected toggle template: " + toggleTemplate.name);
                     break;
                 }
             }
             UISettingDropdown[] dropdowns = UnityEngine.Object.FindObjectsByType<UISettingDropdown>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             GraphicsEnhancerMod.Log(string.Format("Found {0} dropdowns in scene.", dropdowns.Length));
-            foreach (UISettingDropdown uisettingDropdown in dropdowns)
+            foreach (UISettingDropdown settingDropdown in dropdowns)
             {
-                if (!(uisettingDropdown == null) && !(uisettingDropdown.gameObject == null) && !uisettingDropdown.gameObject.name.StartsWith("GraphicsEnhancerMod"))
+                if (!(settingDropdown == null) && !(settingDropdown.gameObject == null) && !settingDropdown.gameObject.name.StartsWith("GraphicsEnhancerMod"))
                 {
-                    dropdownTemplate = uisettingDropdown.gameObject;
+                    dropdownTemplate = settingDropdown.gameObject;
                     GraphicsEnhancerMod.Log("Selected dropdown template: " + dropdownTemplate.name);
                     break;
                 }
@@ -695,19 +695,19 @@ internal static class GraphicsEnhancerUiInjector
             TMP_Text[] tmpTexts = obj.GetComponentsInChildren<TMP_Text>(true);
             for (int i = 0; i < tmpTexts.Length; i++)
             {
-                TMP_Text tmp_Text = tmpTexts[i];
-                if (!(tmp_Text.gameObject.name == "Item Label"))
+                TMP_Text tmpText = tmpTexts[i];
+                if (!(tmpText.gameObject.name == "Item Label"))
                 {
-                    LocalisedTMP textLocalised = tmp_Text.gameObject.GetComponent<LocalisedTMP>();
+                    LocalisedTMP textLocalised = tmpText.gameObject.GetComponent<LocalisedTMP>();
                     if (textLocalised != null)
                     {
                         UnityEngine.Object.DestroyImmediate(textLocalised);
                     }
                     if (font != null)
                     {
-                        tmp_Text.font = font;
+                        tmpText.font = font;
                     }
-                    tmp_Text.text = label;
+                    tmpText.text = label;
                 }
             }
             // Legacy Text components are written only when the object has no TMP text at all.
@@ -785,8 +785,8 @@ internal static class GraphicsEnhancerUiInjector
         GameObject element = UnityEngine.Object.Instantiate<GameObject>(template, parent);
         element.name = name;
         element.SetActive(true);
-        UISettingToggle uisettingToggle = element.GetComponent<UISettingToggle>();
-        if (uisettingToggle != null)
+        UISettingToggle settingToggle = element.GetComponent<UISettingToggle>();
+        if (settingToggle != null)
         {
             SetLabel(element, label, font, tooltip);
             LocalisedTMP localisedTmp = element.GetComponentInChildren<LocalisedTMP>(true);
@@ -794,17 +794,17 @@ internal static class GraphicsEnhancerUiInjector
             {
                 UnityEngine.Object.DestroyImmediate(localisedTmp);
             }
-            uisettingToggle.OnSettingChanged.RemoveAllListeners();
-            uisettingToggle.OnSettingChanged.AddListener(delegate (bool val)
+            settingToggle.OnSettingChanged.RemoveAllListeners();
+            settingToggle.OnSettingChanged.AddListener(delegate (bool val)
             {
                 GraphicsEnhancerMod.Log(string.Format("Toggle '{0}' changed to: {1}", label, val));
                 callback(val);
-                uisettingToggle.DisplayValue(val);
+                settingToggle.DisplayValue(val);
             });
             // The initial value is set without notifying listeners, so building the control does
             // not call the callback or change the config.
-            uisettingToggle.SetValueNoNotify(initialValue);
-            uisettingToggle.DisplayValue(initialValue);
+            settingToggle.SetValueNoNotify(initialValue);
+            settingToggle.DisplayValue(initialValue);
         }
         element.transform.localScale = Vector3.one;
     }
@@ -819,8 +819,8 @@ internal static class GraphicsEnhancerUiInjector
         GameObject element = UnityEngine.Object.Instantiate<GameObject>(template, parent);
         element.name = name;
         element.SetActive(true);
-        UISettingDropdown uisettingDropdown = element.GetComponent<UISettingDropdown>();
-        if (uisettingDropdown != null)
+        UISettingDropdown settingDropdown = element.GetComponent<UISettingDropdown>();
+        if (settingDropdown != null)
         {
             SetLabel(element, label, font, tooltip);
             LocalisedTMP localisedTmp = element.GetComponentInChildren<LocalisedTMP>(true);
@@ -830,20 +830,20 @@ internal static class GraphicsEnhancerUiInjector
             }
             // The options are filled in before the value is set, so the initial index refers to
             // the new list and not the template's entries.
-            uisettingDropdown.PopulateOptions(options);
-            uisettingDropdown.OnSettingChanged.RemoveAllListeners();
-            uisettingDropdown.OnSettingChanged.AddListener(delegate (int val)
+            settingDropdown.PopulateOptions(options);
+            settingDropdown.OnSettingChanged.RemoveAllListeners();
+            settingDropdown.OnSettingChanged.AddListener(delegate (int val)
             {
                 GraphicsEnhancerMod.Log(string.Format("Dropdown '{0}' changed to index: {1}", label, val));
                 callback(val);
             });
             // Setting the value without notification keeps the change handler from running while
             // the row is built.
-            uisettingDropdown.SetValueNoNotify(initialValue);
-            uisettingDropdown.DisplayValue(initialValue);
+            settingDropdown.SetValueNoNotify(initialValue);
+            settingDropdown.DisplayValue(initialValue);
             // The font is applied to the caption, the item text and every text in the popup
             // template, so the options list matches the label.
-            TMP_Dropdown tmpDropdown = uisettingDropdown.GetComponentInChildren<TMP_Dropdown>(true);
+            TMP_Dropdown tmpDropdown = settingDropdown.GetComponentInChildren<TMP_Dropdown>(true);
             if (tmpDropdown != null && font != null)
             {
                 if (tmpDropdown.captionText != null)
@@ -856,9 +856,9 @@ internal static class GraphicsEnhancerUiInjector
                 }
                 if (tmpDropdown.template != null)
                 {
-                    foreach (TMP_Text tmp_Text in tmpDropdown.template.GetComponentsInChildren<TMP_Text>(true))
+                    foreach (TMP_Text tmpText in tmpDropdown.template.GetComponentsInChildren<TMP_Text>(true))
                     {
-                        tmp_Text.font = font;
+                        tmpText.font = font;
                     }
                 }
             }
@@ -888,15 +888,15 @@ internal static class GraphicsEnhancerUiInjector
 
     private static string GetGameObjectPath(Transform t)
     {
-        string text = t.name;
+        string path = t.name;
         // This walks up to the root, building a slash-separated path such as
         // Canvas/Settings/Content.
         while (t.parent != null)
         {
             t = t.parent;
-            text = t.name + "/" + text;
+            path = t.name + "/" + path;
         }
-        return text;
+        return path;
     }
 
     private static object s_modSection;
