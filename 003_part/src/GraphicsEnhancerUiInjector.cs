@@ -145,9 +145,9 @@ internal static class GraphicsEnhancerUiInjector
         // The children are copied into a list first because destroying them while walking the
         // transform would change the collection being enumerated.
         List<Transform> oldChildren = new List<Transform>();
-        foreach (object obj in sectionContainer.transform)
+        foreach (Transform child in sectionContainer.transform)
         {
-            oldChildren.Add((Transform)obj);
+            oldChildren.Add(child);
         }
         foreach (Transform child in oldChildren)
         {
@@ -260,8 +260,7 @@ internal static class GraphicsEnhancerUiInjector
         // The new array has to be written back before InitSections runs, so that the game sets up
         // the added tab along with the others.
         sectionsField.SetValue(uiSettings, newSections);
-        string text = GraphicsEnhancerMod.GetLocalizedText("画质增强", "Graphics");
-        SetLabel(tabButtonObj, text, null, "");
+        SetLabel(tabButtonObj, GraphicsEnhancerMod.GetLocalizedText("画质增强", "Graphics"), null, "");
         // Localisation components are removed after the label is set, so they cannot overwrite the
         // custom tab text with the template's localised string.
         LocalisedTMP tabLocalised = tabButtonObj.GetComponentInChildren<LocalisedTMP>(true);
@@ -343,9 +342,8 @@ internal static class GraphicsEnhancerUiInjector
                 content = sectionObj.transform;
             }
             List<GameObject> children = new List<GameObject>();
-            foreach (object obj in content)
+            foreach (Transform child in content)
             {
-                Transform child = (Transform)obj;
                 if (!(child == null))
                 {
                     children.Add(child.gameObject);
@@ -870,9 +868,8 @@ internal static class GraphicsEnhancerUiInjector
     {
         // This is a depth-first search that returns the first match in child order, including
         // matches in nested children.
-        foreach (object obj in parent)
+        foreach (Transform child in parent)
         {
-            Transform child = (Transform)obj;
             if (child.name == name)
             {
                 return child;
@@ -962,7 +959,7 @@ internal static class GraphicsEnhancerUiInjector
                 // padding plus 22 per line. A two-line tooltip gets 40 + 2 * 22 = 84, and a
                 // three-line one gets 106. The width is fixed at 400, so long single lines wrap
                 // inside the text rect and are not counted.
-                backgroundRect.sizeDelta = new Vector2(400f, (float)(40 + lineCount * 22));
+                backgroundRect.sizeDelta = new Vector2(400f, 40 + lineCount * 22);
             }
             tooltipObj.SetActive(true);
             UpdatePosition();
@@ -990,7 +987,6 @@ internal static class GraphicsEnhancerUiInjector
                 UpdatePosition();
                 yield return null;
             }
-            yield break;
         }
 
         private void UpdatePosition()
