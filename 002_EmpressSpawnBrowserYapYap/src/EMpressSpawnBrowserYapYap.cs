@@ -483,7 +483,7 @@ namespace Empress.SpawnBrowser.YapYap
             
             // Uses the highest sorting order, with override, so this overlay is drawn above
             // canvases with lower orders.
-            _canvas.sortingOrder = 32767;
+            _canvas.sortingOrder = short.MaxValue;
             _canvas.overrideSorting = true;
 
             var scaler = _canvasRoot.AddComponent<CanvasScaler>();
